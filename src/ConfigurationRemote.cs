@@ -132,7 +132,7 @@ namespace TrackIt.Core.Configuration.MultisourceConfigurationImpl
             {
                 throw;
             }
-            catch (SocketException)
+            catch (Exception exception) when (exception is SocketException || exception is RemotingException)
             {
                 string configurationURI = "Could not contact Configuration Service at " + this.RemotingHelper.GetRemoteURI();
                 throw new ConfigurationException(ErrorCode.ComponentInitializationError, new object[] { configurationURI });
@@ -162,7 +162,7 @@ namespace TrackIt.Core.Configuration.MultisourceConfigurationImpl
             {
                 throw;
             }
-            catch (SocketException)
+            catch (Exception exception) when (exception is SocketException || exception is RemotingException)
             {
                 string configurationURI = "Could not contact Configuration Service at " + this.RemotingHelper.GetRemoteURI();
                 throw new ConfigurationException(ErrorCode.ComponentInitializationError, new object[] { configurationURI });
@@ -192,7 +192,7 @@ namespace TrackIt.Core.Configuration.MultisourceConfigurationImpl
             {
                 throw;
             }
-            catch (SocketException)
+            catch (Exception exception) when (exception is SocketException || exception is RemotingException)
             {
                 string configurationURI = "Could not contact Configuration Service at " + this.RemotingHelper.GetRemoteURI();
                 throw new ConfigurationException(ErrorCode.ComponentInitializationError, new object[] { configurationURI });
@@ -222,7 +222,7 @@ namespace TrackIt.Core.Configuration.MultisourceConfigurationImpl
             {
                 throw;
             }
-            catch (SocketException)
+            catch (Exception exception) when (exception is SocketException || exception is RemotingException)
             {
                 string configurationURI = "Could not contact Configuration Service at " + this.RemotingHelper.GetRemoteURI();
                 throw new ConfigurationException(ErrorCode.ComponentInitializationError, new object[] { configurationURI });
@@ -252,7 +252,7 @@ namespace TrackIt.Core.Configuration.MultisourceConfigurationImpl
             {
                 throw;
             }
-            catch (SocketException)
+            catch (Exception exception) when (exception is SocketException || exception is RemotingException)
             {
                 string configurationURI = "Could not contact Configuration Service at " + this.RemotingHelper.GetRemoteURI();
                 throw new ConfigurationException(ErrorCode.ComponentInitializationError, new object[] { configurationURI });
@@ -283,7 +283,7 @@ namespace TrackIt.Core.Configuration.MultisourceConfigurationImpl
             {
                 throw;
             }
-            catch (SocketException)
+            catch (Exception exception) when (exception is SocketException || exception is RemotingException)
             {
                 string configurationURI = "Could not contact Configuration Service at " + this.RemotingHelper.GetRemoteURI();
                 throw new ConfigurationException(ErrorCode.ComponentInitializationError, new object[] { configurationURI });
@@ -314,7 +314,7 @@ namespace TrackIt.Core.Configuration.MultisourceConfigurationImpl
             {
                 throw;
             }
-            catch (SocketException)
+            catch (Exception exception) when (exception is SocketException || exception is RemotingException)
             {
                 string configurationURI = "Could not contact Configuration Service at " + this.RemotingHelper.GetRemoteURI();
                 throw new ConfigurationException(ErrorCode.ComponentInitializationError, new object[] { configurationURI });
@@ -344,7 +344,7 @@ namespace TrackIt.Core.Configuration.MultisourceConfigurationImpl
             {
                 throw;
             }
-            catch (SocketException)
+            catch (Exception exception) when (exception is SocketException || exception is RemotingException)
             {
                 string configurationURI = "Could not contact Configuration Service at " + this.RemotingHelper.GetRemoteURI();
                 throw new ConfigurationException(ErrorCode.ComponentInitializationError, new object[] { configurationURI });
@@ -373,7 +373,7 @@ namespace TrackIt.Core.Configuration.MultisourceConfigurationImpl
             {
                 throw;
             }
-            catch (SocketException)
+            catch (Exception exception) when (exception is SocketException || exception is RemotingException)
             {
                 string configurationURI = "Could not contact Configuration Service at " + this.RemotingHelper.GetRemoteURI();
                 throw new ConfigurationException(ErrorCode.ComponentInitializationError, new object[] { configurationURI });
@@ -403,7 +403,7 @@ namespace TrackIt.Core.Configuration.MultisourceConfigurationImpl
             {
                 throw;
             }
-            catch (SocketException)
+            catch (Exception exception) when (exception is SocketException || exception is RemotingException)
             {
                 string configurationURI = "Could not contact Configuration Service at " + this.RemotingHelper.GetRemoteURI();
                 throw new ConfigurationException(ErrorCode.ComponentInitializationError, new object[] { configurationURI });
@@ -432,7 +432,7 @@ namespace TrackIt.Core.Configuration.MultisourceConfigurationImpl
             {
                 throw;
             }
-            catch (SocketException)
+            catch (Exception exception) when (exception is SocketException || exception is RemotingException)
             {
                 string configurationURI = "Could not contact Configuration Service at " + this.RemotingHelper.GetRemoteURI();
                 throw new ConfigurationException(ErrorCode.ComponentInitializationError, new object[] { configurationURI });
@@ -461,7 +461,7 @@ namespace TrackIt.Core.Configuration.MultisourceConfigurationImpl
             {
                 throw;
             }
-            catch (SocketException)
+            catch (Exception exception) when (exception is SocketException || exception is RemotingException)
             {
                 string configurationURI = "Could not contact Configuration Service at " + this.RemotingHelper.GetRemoteURI();
                 throw new ConfigurationException(ErrorCode.ComponentInitializationError, new object[] { configurationURI });
@@ -490,7 +490,7 @@ namespace TrackIt.Core.Configuration.MultisourceConfigurationImpl
             {
                 throw;
             }
-            catch (SocketException)
+            catch (Exception exception) when (exception is SocketException || exception is RemotingException)
             {
                 string configurationURI = "Could not contact Configuration Service at " + this.RemotingHelper.GetRemoteURI();
                 throw new ConfigurationException(ErrorCode.ComponentInitializationError, new object[] { configurationURI });
@@ -519,7 +519,7 @@ namespace TrackIt.Core.Configuration.MultisourceConfigurationImpl
             {
                 throw;
             }
-            catch (SocketException)
+            catch (Exception exception) when (exception is SocketException || exception is RemotingException)
             {
                 string configurationURI = "Could not contact Configuration Service at " + this.RemotingHelper.GetRemoteURI();
                 throw new ConfigurationException(ErrorCode.ComponentInitializationError, new object[] { configurationURI });
@@ -550,7 +550,7 @@ namespace TrackIt.Core.Configuration.MultisourceConfigurationImpl
             {
                 throw;
             }
-            catch (SocketException)
+            catch (Exception exception) when (exception is SocketException || exception is RemotingException)
             {
                 string configurationURI = "Could not contact Configuration Service at " + this.RemotingHelper.GetRemoteURI();
                 throw new ConfigurationException(ErrorCode.ComponentInitializationError, new object[] { configurationURI });
@@ -581,7 +581,7 @@ namespace TrackIt.Core.Configuration.MultisourceConfigurationImpl
             {
                 throw;
             }
-            catch (SocketException)
+            catch (Exception exception) when (exception is SocketException || exception is RemotingException)
             {
                 string configurationURI = "Could not contact Configuration Service at " + this.RemotingHelper.GetRemoteURI();
                 throw new ConfigurationException(ErrorCode.ComponentInitializationError, new object[] { configurationURI });
@@ -611,7 +611,7 @@ namespace TrackIt.Core.Configuration.MultisourceConfigurationImpl
             {
                 throw;
             }
-            catch (SocketException)
+            catch (Exception exception) when (exception is SocketException || exception is RemotingException)
             {
                 string configurationURI = "Could not contact Configuration Service at " + this.RemotingHelper.GetRemoteURI();
                 throw new ConfigurationException(ErrorCode.ComponentInitializationError, new object[] { configurationURI });
@@ -641,7 +641,7 @@ namespace TrackIt.Core.Configuration.MultisourceConfigurationImpl
             {
                 throw;
             }
-            catch (SocketException)
+            catch (Exception exception) when (exception is SocketException || exception is RemotingException)
             {
                 string configurationURI = "Could not contact Configuration Service at " + this.RemotingHelper.GetRemoteURI();
                 throw new ConfigurationException(ErrorCode.ComponentInitializationError, new object[] { configurationURI });
@@ -671,7 +671,7 @@ namespace TrackIt.Core.Configuration.MultisourceConfigurationImpl
             {
                 throw;
             }
-            catch (SocketException)
+            catch (Exception exception) when (exception is SocketException || exception is RemotingException)
             {
                 string configurationURI = "Could not contact Configuration Service at " + this.RemotingHelper.GetRemoteURI();
                 throw new ConfigurationException(ErrorCode.ComponentInitializationError, new object[] { configurationURI });
@@ -701,7 +701,7 @@ namespace TrackIt.Core.Configuration.MultisourceConfigurationImpl
             {
                 throw;
             }
-            catch (SocketException)
+            catch (Exception exception) when (exception is SocketException || exception is RemotingException)
             {
                 string configurationURI = "Could not contact Configuration Service at " + this.RemotingHelper.GetRemoteURI();
                 throw new ConfigurationException(ErrorCode.ComponentInitializationError, new object[] { configurationURI });

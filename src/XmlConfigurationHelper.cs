@@ -302,7 +302,7 @@ namespace TrackIt.Core.Configuration.MultisourceConfigurationImpl
                                             cal.AddMonths(val, 0);
                                             cal.AddWeeks(val, 0);
                                             cal.AddYears(val, 0);
-                                            configurationParameter = new DateConfigurationParameter(parameterName, cal,
+                                            configurationParameter = new DateConfigurationParameter(parameterName, val,
                                                                                                     section);
                                         }
                                         else if (String.Compare(childElement.GetAttribute(TypeAttribute),

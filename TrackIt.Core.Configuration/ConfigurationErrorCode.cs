@@ -1,0 +1,13 @@
+namespace TrackIt.Core.Configuration
+{
+	/// <summary>
+	/// The error codes of the configuration component.
+	/// </summary>
+	public enum ConfigurationErrorCode
+	{
+		InvalidConfigurationSection,
+		ConfigurationSourceCreationError,
+		InvalidConfigurationParameter,
+		InvalidConfigurationParameterType
+	}
+}
