@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.Remoting;
 using TrackIt.Core.Configuration.MultisourceConfigurationImpl;
 using TrackIt.Framework.Component;
 
@@ -18,6 +19,7 @@ namespace TrackIt.Core.Configuration.Example
 			Configuration configuration;
 			if (args.Length >= 2)
 			{
+				RemotingConfiguration.Configure(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile, false);
 				configuration = new ConfigurationRemote();
 				configuration.Host = args[0];
 				configuration.Port = int.Parse(args[1]);

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Configuration;
 using System.Reflection;
+using System.Xml;
 
 using TrackIt.Core.Credential;
 using TrackIt.Deployment.Common;
@@ -19,7 +20,7 @@ namespace TrackIt.Core.Configuration.MultisourceConfigurationImpl
 	public class MultisourceConfigurationImpl
 	{
 		#region Private Constant Data Members
-		private const string ConfigurationSourcesSectionName = "configurationSources";
+		private const string ConfigurationSourcesPath = "configuration/configurationSources/source";
 		private const string DeploymentValuesSectionName = "deploymentValues";
 		#endregion
 
@@ -238,7 +239,6 @@ namespace TrackIt.Core.Configuration.MultisourceConfigurationImpl
 			lock (_sourcesLock)
 			{
 				_sources.Clear();
-				ConfigurationManager.RefreshSection(ConfigurationSourcesSectionName);
 				ReadSourceTable();
 			}
 		}
@@ -261,13 +261,29 @@ namespace TrackIt.Core.Configuration.MultisourceConfigurationImpl
 		#endregion
 
 		#region Private Instance Methods
+		/// <summary>
+		/// Reads the source table, the configurationSources section of the program's .config file:
+		/// one &lt;source key="..." sourceClass="..." path="..."/&gt; for each kind of configuration
+		/// locator. The key is the locator's class name, sourceClass the type name of the
+		/// ConfigurationSource that serves it, and path its folder, absolute or relative to the
+		/// program's folder. The file itself is read, so that a reinitialization sees its changes.
+		/// </summary>
 		private void ReadSourceTable()
 		{
-			_appConfigInfos = (Dictionary<string, AppConfigInfo>)ConfigurationManager.GetSection(ConfigurationSourcesSectionName);
-			if (null == _appConfigInfos)
+			Dictionary<string, AppConfigInfo> appConfigInfos = new Dictionary<string, AppConfigInfo>();
+			XmlDocument configurationDocument = new XmlDocument();
+			configurationDocument.Load(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile);
+
+			foreach (XmlElement sourceElement in configurationDocument.SelectNodes(ConfigurationSourcesPath))
 			{
-				_appConfigInfos = new Dictionary<string, AppConfigInfo>();
+				AppConfigInfo appConfigInfo = new AppConfigInfo();
+				appConfigInfo.Key = sourceElement.GetAttribute("key");
+				appConfigInfo.SourceClass = sourceElement.GetAttribute("sourceClass");
+				appConfigInfo.Path = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, sourceElement.GetAttribute("path"));
+				appConfigInfos[appConfigInfo.Key] = appConfigInfo;
 			}
+
+			_appConfigInfos = appConfigInfos;
 		}
 
 		private ConfigurationSource GetSource(ConfigurationLocator locator)
