@@ -175,7 +175,7 @@ namespace TrackIt.Core.Configuration.Tests
 				Assert.Equal(TimeZoneInfo.Local.Id, configuration.GetTrackItServerTimeZoneName());
 
 				InstanceInformation instanceInformation = configuration.GetInstanceInformation();
-				Assert.Equal(typeof(MultisourceConfigurationImpl.MultisourceConfigurationImpl).AssemblyQualifiedName.Split(',')[0], instanceInformation.ImplementationClassName.Split(',')[0]);
+				Assert.StartsWith(typeof(MultisourceConfigurationImpl.MultisourceConfigurationImpl).FullName + ",", instanceInformation.ImplementationClassName);
 				Assert.Equal(ComponentInstanceType.Local.ToString(), instanceInformation.InstanceType);
 			}
 		}

@@ -77,6 +77,7 @@ namespace TrackIt.Core.Configuration.Tests
 				pool.DeleteParameter("Size");
 				Assert.Equal(0, root.CrcValue);
 
+				// The changed root is the loaded one: verifying reads the file again.
 				root = configuration.VerifyRootSectionCRCValue(locator, 0);
 				Assert.NotEqual(0, root.CrcValue);
 				ConfigurationSection.GetSubSection(root, "Database").ConfigurationData.Content = new byte[] { 1 };
