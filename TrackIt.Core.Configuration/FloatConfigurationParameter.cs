@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace TrackIt.Core.Configuration
 {
@@ -26,7 +27,7 @@ namespace TrackIt.Core.Configuration
 		/// </summary>
 		public override string ToString()
 		{
-			return _value.ToString("R");
+			return _value.ToString("R", CultureInfo.InvariantCulture);
 		}
 	}
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.IO;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
@@ -453,6 +454,7 @@ namespace TrackIt.Core.Configuration.MultisourceConfigurationImpl
 				using (FileStream fileStream = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read))
 				{
 					IFormatter formatter = new BinaryFormatter();
+					formatter.Binder = new CachedSectionBinder();
 					rootConfigurationSection = (ConfigurationSection)formatter.Deserialize(fileStream);
 				}
 			}
@@ -514,5 +516,64 @@ namespace TrackIt.Core.Configuration.MultisourceConfigurationImpl
 		}
 
 		#endregion Private Methods
+
+		#region Nested Types
+
+		/// <summary>
+		/// Lets a cache file give back only what a saved section holds: the configuration object
+		/// model's own types, and the generic collections of strings and of those types in them. Any
+		/// other type fails the read, before an object of it is made.
+		/// </summary>
+		private sealed class CachedSectionBinder : SerializationBinder
+		{
+			private static readonly Type[] AllowedTypes = new Type[]
+			{
+				typeof(string), typeof(Dictionary<,>), typeof(KeyValuePair<,>), typeof(Collection<>), typeof(List<>),
+				EqualityComparer<string>.Default.GetType()
+			};
+
+			public override Type BindToType(string assemblyName, string typeName)
+			{
+				Type type = Type.GetType(typeName + ", " + assemblyName, true);
+				if (!IsAllowed(type))
+				{
+					throw new SerializationException("Type not allowed in a configuration cache file: " + type.AssemblyQualifiedName);
+				}
+
+				return type;
+			}
+
+			private static bool IsAllowed(Type type)
+			{
+				if (type.Assembly == typeof(ConfigurationSection).Assembly
+					|| Array.IndexOf(AllowedTypes, type) >= 0)
+				{
+					return true;
+				}
+
+				if (type.IsArray)
+				{
+					return IsAllowed(type.GetElementType());
+				}
+
+				if (!type.IsGenericType
+					|| Array.IndexOf(AllowedTypes, type.GetGenericTypeDefinition()) < 0)
+				{
+					return false;
+				}
+
+				foreach (Type argument in type.GetGenericArguments())
+				{
+					if (!IsAllowed(argument))
+					{
+						return false;
+					}
+				}
+
+				return true;
+			}
+		}
+
+		#endregion Nested Types
 	}
 }

@@ -844,7 +844,7 @@ namespace TrackIt.Core.Configuration.MultisourceConfigurationImpl
                     // The singleton is initialized once, inside the lock, with the credentials of
                     // the first caller. Later callers take the branch below and receive the same
                     // instance without OnInit being called again.
-                    if (CreationStrategy is SingletonInstanceCreationStrategy)
+                    if (!IsCreationStrategyInitialized && CreationStrategy is SingletonInstanceCreationStrategy)
                     {
                         impl = (MultisourceConfigurationImpl)CreationStrategy.GetInstance(ImplementationClassName);
                         impl.OnInit(_credentials);

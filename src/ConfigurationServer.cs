@@ -119,8 +119,9 @@ namespace TrackIt.Core.Configuration.MultisourceConfigurationImpl
             int port = 0;
             string serviceName = "N/A";
             string serviceURI = "N/A";
-            // Need this for calls to Thread.Join() below.
-            _runningThread = Thread.CurrentThread;
+            // Need this for calls to Thread.Join() below. Kept only when Start blocks there, so that
+            // Stop does not abort a thread that Start has returned to.
+            _runningThread = EnableServerMode ? Thread.CurrentThread : null;
 
             try
             {
@@ -178,16 +179,17 @@ namespace TrackIt.Core.Configuration.MultisourceConfigurationImpl
         public void Stop()
         {
             IsRunning = false;
+            ConfigurationRemoteProxy.IsEnabled = false;
             try
             {
                 using (Configuration configuration = ConfigurationFactory.GetInstance())
                 {
                     configuration.OnRelease();
                 }
-                ConfigurationRemoteProxy.IsEnabled = false;
             }
-            catch
+            catch (Exception exception)
             {
+                ConfigurationLog.Error(exception, "Could not release the Configuration Service.");
             }
 
             string logmessage = String.Format("*** Stopped Configuration Service.");

@@ -195,7 +195,8 @@ namespace TrackIt.Core.Configuration.MultisourceConfigurationImpl
 			{
 				string fileName = System.IO.Path.GetFileName(path);
 
-				if (_fileWatcher.Filter != fileName)
+				if (_fileWatcher.Filter != fileName
+					|| _fileWatcher.Path != System.IO.Path.GetDirectoryName(path))
 				{
 					ConfigurationLog.Info(String.Format("Updating file watcher for file: {0} - Watching new file: {1}",
 						System.IO.Path.Combine(_fileWatcher.Path, fileName),

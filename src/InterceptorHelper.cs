@@ -16,7 +16,7 @@ namespace TrackIt.Core.Configuration.MultisourceConfigurationImpl
         #region Private Static Data Members
         private static object _interceptorCreationLock = new object();
         private static Type _interceptorClassReflectedType = null;
-        private static bool _interceptorClassInitialized = false;
+        private static volatile bool _interceptorClassInitialized = false;
         #endregion
 
         #region Public Static Methods
@@ -34,8 +34,6 @@ namespace TrackIt.Core.Configuration.MultisourceConfigurationImpl
                 {
                     if (_interceptorClassInitialized == false)
                     {
-                        _interceptorClassInitialized = true;
-
                         try
                         {
                             string classname = null;
@@ -48,6 +46,9 @@ namespace TrackIt.Core.Configuration.MultisourceConfigurationImpl
                                     throw new ConfigurationException(ErrorCode.ComponentInitializationError, "Service Interceptor type: " + classname);
                                 }
                             }
+
+                            // Set only once the type is loaded: a thread that sees it skips the lock.
+                            _interceptorClassInitialized = true;
                         }
                         catch (BaseException)
                         {

@@ -222,6 +222,10 @@ namespace TrackIt.Core.Configuration.MultisourceConfigurationImpl
         #region Service Interface Hook Methods
         public void Dispose()
         {
+            if (_remotingServerChannel != null)
+            {
+                ChannelServices.UnregisterChannel(_remotingServerChannel);
+            }
             _remotingServerChannel = null;
         }
         #endregion

@@ -280,7 +280,7 @@ namespace TrackIt.Core.Configuration.MultisourceConfigurationImpl
                                             // Number
                                             configurationParameter =
                                                 new IntegerConfigurationParameter(parameterName,
-                                                                                  int.Parse(childNode.InnerText), section);
+                                                                                  int.Parse(childNode.InnerText, CultureInfo.InvariantCulture), section);
                                         }
                                         else if (String.Compare(childElement.GetAttribute(TypeAttribute), DataTypeFloat,
                                                                 true) == 0)
@@ -288,14 +288,14 @@ namespace TrackIt.Core.Configuration.MultisourceConfigurationImpl
                                             // Float
                                             configurationParameter =
                                                 new FloatConfigurationParameter(parameterName,
-                                                                                (float)double.Parse(childNode.InnerText),
+                                                                                (float)double.Parse(childNode.InnerText, CultureInfo.InvariantCulture),
                                                                                 section);
                                         }
                                         else if (String.Compare(childElement.GetAttribute(TypeAttribute),
                                                                 DataTypeCalendar, true) == 0)
                                         {
                                             // Calendar
-                                            DateTime val = DateTime.Parse(childNode.InnerText);
+                                            DateTime val = DateTime.Parse(childNode.InnerText, CultureInfo.InvariantCulture);
                                             Calendar cal = CultureInfo.InvariantCulture.Calendar;
                                             cal.AddDays(val, 0);
                                             cal.AddHours(val, 0);
@@ -311,7 +311,7 @@ namespace TrackIt.Core.Configuration.MultisourceConfigurationImpl
                                             // DateTime
                                             configurationParameter =
                                                 new DateTimeConfigurationParameter(parameterName,
-                                                                                   DateTime.Parse(childNode.InnerText),
+                                                                                   DateTime.Parse(childNode.InnerText, CultureInfo.InvariantCulture),
                                                                                    section);
                                         }
                                         else

@@ -66,14 +66,14 @@ namespace TrackIt.Core.Configuration.MultisourceConfigurationImpl
 		{
 			int index = sectionName.LastIndexOf("/");
 
-			if (index <= 0)
+			if (index <= 0 && GetSection(sectionName) == RootConfigurationSection)
 			{
 				RootConfigurationSection.DeleteAllSubsections();
 				RootConfigurationSection.DeleteAllParameters();
 			}
 			else
 			{
-				String parentSectionName = sectionName.Substring(0, index);
+				String parentSectionName = sectionName.Substring(0, Math.Max(index, 0));
 
 				ConfigurationSection parentSection = GetSection(parentSectionName);
 

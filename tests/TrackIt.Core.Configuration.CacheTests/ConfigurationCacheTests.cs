@@ -1,5 +1,7 @@
 using System;
+using System.Collections.ObjectModel;
 using System.IO;
+using System.Runtime.Serialization.Formatters.Binary;
 using TrackIt.Core.Configuration.MultisourceConfigurationImpl;
 using Xunit;
 
@@ -19,6 +21,17 @@ namespace TrackIt.Core.Configuration.Tests
 		}
 	}
 
+	/// <summary>
+	/// A kind of parameter from outside the configuration object model.
+	/// </summary>
+	[Serializable]
+	public class ForeignParameter : ConfigurationParameter
+	{
+		public ForeignParameter(string name, ConfigurationSection section)
+			: base(name, section)
+		{ }
+	}
+
 	public class ConfigurationCacheTests
 	{
 		private static string CacheFolder
@@ -29,6 +42,25 @@ namespace TrackIt.Core.Configuration.Tests
 		private static string GetTitle(ConfigurationSection section)
 		{
 			return ((StringConfigurationParameter)section.GetParameters()["Title"]).Value;
+		}
+
+		/// <summary>
+		/// Runs the check with a SecondRun in an application domain of its own, that reads the given
+		/// .config file.
+		/// </summary>
+		private static void InSecondRun(string configFile, Action<SecondRun> check)
+		{
+			AppDomainSetup setup = AppDomain.CurrentDomain.SetupInformation;
+			setup.ConfigurationFile = configFile;
+			AppDomain secondRun = AppDomain.CreateDomain("SecondRun", null, setup);
+			try
+			{
+				check((SecondRun)secondRun.CreateInstanceAndUnwrap(typeof(SecondRun).Assembly.FullName, typeof(SecondRun).FullName));
+			}
+			finally
+			{
+				AppDomain.Unload(secondRun);
+			}
 		}
 
 		[Fact]
@@ -116,15 +148,67 @@ namespace TrackIt.Core.Configuration.Tests
 				modifiedDate = root.ModifiedDate;
 			}
 
-			AppDomain secondRun = AppDomain.CreateDomain("SecondRun", null, AppDomain.CurrentDomain.SetupInformation);
-			try
+			InSecondRun(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile, delegate (SecondRun reader)
 			{
-				SecondRun reader = (SecondRun)secondRun.CreateInstanceAndUnwrap(typeof(SecondRun).Assembly.FullName, typeof(SecondRun).FullName);
 				Assert.Equal(modifiedDate, reader.ReadModifiedDate("Tests.SecondRun"));
-			}
-			finally
+			});
+		}
+
+		[Fact]
+		public void AMisspelledInterceptorClassFailsEveryCall()
+		{
+			TestFiles.Write("Tests.Misspelled.xml", TestFiles.Component("<Title>One</Title>"));
+			string configFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Misspelled.config");
+			File.WriteAllText(configFile, File.ReadAllText(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile)
+				.Replace("ConfigurationCache,", "ConfigurationCach,"));
+
+			InSecondRun(configFile, delegate (SecondRun reader)
 			{
-				AppDomain.Unload(secondRun);
+				Assert.Throws<ConfigurationException>(delegate { reader.ReadModifiedDate("Tests.Misspelled"); });
+				Assert.Throws<ConfigurationException>(delegate { reader.ReadModifiedDate("Tests.Misspelled"); });
+			});
+		}
+
+		[Fact]
+		public void ACacheFileIsReadOnlyWhileItHoldsNothingButTheObjectModel()
+		{
+			RampConfigurationLocator locator = new RampConfigurationLocator("Tests.CacheTypes", null, null);
+			TestFiles.Write("Tests.CacheTypes.xml", TestFiles.Component("<Title>Source</Title>"));
+			ConfigurationSection cached = new ConfigurationSection("Tests.CacheTypes", "/", null);
+			cached.SetParameter(new StringConfigurationParameter("Title", "Cached", cached));
+			cached.SetParameter(new TextConfigurationParameter("Notes", "Line one", cached));
+			cached.SetParameter(new IntegerConfigurationParameter("MaxUsers", 25, cached));
+			cached.GetParameters()["MaxUsers"].SetAttribute(new ParameterAttribute("unit", "users", cached.GetParameters()["MaxUsers"]));
+			cached.SetParameter(new FloatConfigurationParameter("Ratio", 2.5f, cached));
+			cached.SetParameter(new DateConfigurationParameter("Started", DateTime.Today, cached));
+			cached.SetParameter(new DateTimeConfigurationParameter("Backup", DateTime.Now, cached));
+			cached.SetParameter(new ListConfigurationParameter("Tables", new Collection<string>(new string[] { "Tickets" }), cached));
+			cached.SetSubsection(new ConfigurationSection("Mail", "/Tests.CacheTypes", cached));
+
+			using (Configuration configuration = ConfigurationFactory.GetInstance())
+			{
+				// With the source's checksum, a cache file read is not replaced from the source.
+				int crc = configuration.GetRootSection(locator).CrcValue;
+				ReplaceCacheFile(configuration, locator, cached, crc);
+				Assert.Equal("Cached", GetTitle(configuration.GetRootSection(locator)));
+
+				cached.SetParameter(new ForeignParameter("Foreign", cached));
+				ReplaceCacheFile(configuration, locator, cached, crc);
+				Assert.Equal("Source", GetTitle(configuration.GetRootSection(locator)));
+			}
+		}
+
+		/// <summary>
+		/// Drops the locator's cached section and writes the given one, with the given checksum, in
+		/// its place.
+		/// </summary>
+		private static void ReplaceCacheFile(Configuration configuration, ConfigurationLocator locator, ConfigurationSection section, int crc)
+		{
+			section.CrcValue = crc;
+			configuration.DeleteClientCache(locator);
+			using (FileStream stream = File.Create(Path.Combine(CacheFolder, locator.Key + ".dat")))
+			{
+				new BinaryFormatter().Serialize(stream, section);
 			}
 		}
 	}

@@ -102,6 +102,12 @@ namespace TrackIt.Core.Configuration.Tests
 				Assert.Null(configuration.GetSection(locator, "Web"));
 				Assert.Equal("mail.example.com", GetString(configuration.GetSection(locator, "Mail"), "Server"));
 
+				// A section below the root, named with a single leading slash, goes alone.
+				configuration.DeleteSection(locator, "/Reports");
+				configuration.DeleteClientCache(locator);
+				Assert.Null(configuration.GetSection(locator, "Reports"));
+				Assert.NotNull(configuration.GetSection(locator, "Mail"));
+
 				configuration.DeleteAllSections(locator);
 				configuration.DeleteClientCache(locator);
 				root = configuration.GetRootSection(locator);

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.Threading;
 using TrackIt.Core.Configuration.MultisourceConfigurationImpl;
 using Xunit;
 
@@ -39,6 +41,33 @@ namespace TrackIt.Core.Configuration.Tests
 
 				ConfigurationSection pool = configuration.GetSection(locator, "Database/Pool");
 				Assert.Equal(10, ((IntegerConfigurationParameter)pool.GetParameters()["Size"]).Value);
+			}
+		}
+
+		[Fact]
+		public void NumbersAndDatesAreReadAndSavedTheSameUnderAnotherCulture()
+		{
+			RampConfigurationLocator locator = new RampConfigurationLocator("Tests.Culture", null, null);
+			TestFiles.Write("Tests.Culture.xml", TestFiles.Component(
+				"<Ratio type=\"Float\">2.5</Ratio><Backup type=\"DateTime\">01/02/2026 10:30:00</Backup>"));
+			CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+
+			try
+			{
+				using (Configuration configuration = ConfigurationFactory.GetInstance())
+				{
+					configuration.SetSection(locator, configuration.GetRootSection(locator));
+					configuration.DeleteClientCache(locator);
+
+					Dictionary<string, ConfigurationParameter> parameters = configuration.GetRootSection(locator).GetParameters();
+					Assert.Equal(2.5f, ((FloatConfigurationParameter)parameters["Ratio"]).Value);
+					Assert.Equal(new DateTime(2026, 1, 2, 10, 30, 0), ((DateTimeConfigurationParameter)parameters["Backup"]).Value);
+				}
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = culture;
 			}
 		}
 

@@ -40,6 +40,40 @@ namespace TrackIt.Core.Configuration.Tests
 		}
 	}
 
+	/// <summary>
+	/// Starts a server without server mode on a thread that goes on afterwards, and stops it from
+	/// another thread.
+	/// </summary>
+	public class NonBlockingServerRun : MarshalByRefObject
+	{
+		private ConfigurationServer _server = new ConfigurationServer();
+		private ManualResetEvent _stopped = new ManualResetEvent(false);
+		private bool _startingThreadWentOn;
+
+		/// <returns>whether the thread that called Start went on to its end</returns>
+		public bool StartAndStop()
+		{
+			Thread thread = new Thread(Start);
+			thread.Start();
+			while (!_server.IsRunning)
+			{
+				Thread.Sleep(10);
+			}
+
+			_server.Stop();
+			_stopped.Set();
+			thread.Join();
+			return _startingThreadWentOn;
+		}
+
+		private void Start()
+		{
+			_server.Start();
+			_stopped.WaitOne();
+			_startingThreadWentOn = true;
+		}
+	}
+
 	public class RemotingTests : IClassFixture<ServerFixture>
 	{
 		private ServerFixture _fixture;
@@ -97,6 +131,29 @@ namespace TrackIt.Core.Configuration.Tests
 			{
 				ConfigurationException exception = Assert.Throws<ConfigurationException>(delegate { configuration.GetRootSection(new ConfigurationLocator("Tests.NoService")); });
 				Assert.Contains("Could not contact Configuration Service at tcp://localhost:" + (ServicePort + 1), exception.Message);
+			}
+		}
+
+		[Fact]
+		public void StoppingAServerThatDoesNotBlockLeavesTheThreadThatStartedIt()
+		{
+			// An application domain of its own, with a port of its own: the fixture's service holds the
+			// test .config's port and the service type of this one.
+			string configFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "NonBlockingServer.config");
+			File.WriteAllText(configFile, File.ReadAllText(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile)
+				.Replace("value=\"" + ServicePort + "\"", "value=\"" + (ServicePort + 2) + "\""));
+			AppDomainSetup setup = AppDomain.CurrentDomain.SetupInformation;
+			setup.ConfigurationFile = configFile;
+			AppDomain domain = AppDomain.CreateDomain("NonBlockingServer", null, setup);
+
+			try
+			{
+				NonBlockingServerRun run = (NonBlockingServerRun)domain.CreateInstanceAndUnwrap(typeof(NonBlockingServerRun).Assembly.FullName, typeof(NonBlockingServerRun).FullName);
+				Assert.True(run.StartAndStop());
+			}
+			finally
+			{
+				AppDomain.Unload(domain);
 			}
 		}
 
